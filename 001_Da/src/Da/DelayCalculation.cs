@@ -24,6 +24,8 @@ namespace Da
             /// </summary>
             internal FSharpFunc<CachedScheduleInputsAndOutputs, Unit> onDispose;
             internal ScheduleInputs<UnifiedCalendarVersion> inputs;
+
+            public void Dispose() => onDispose.Invoke(this);
         }
 
 
@@ -32,6 +34,8 @@ namespace Da
         {
             internal ScheduleCalculationOutputs outputs;
             internal FSharpFunc<CachedScheduleOutputs, Unit> onDispose;
+
+            public void Dispose() => onDispose.Invoke(this);
         }
     }
 }

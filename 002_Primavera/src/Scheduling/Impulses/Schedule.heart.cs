@@ -1,8 +1,5 @@
 using System.Collections.Generic;
-using Primavera.Scheduling.Engine;
-using Primavera.Shared;
-using Primavera.Shared.Model;
-using UtilCs;
+using Primavera.Scheduling;
 using UtilFs.Collections;
 
 namespace Scheduling.Impulses;
