@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Primavera.Scheduling;
+using UtilFs.Collections;
 using static Primavera.Scheduling.RelationshipType;
 
 const int None = int.MaxValue;
@@ -55,7 +56,8 @@ var schedule = new ScheduleInputs<UnifiedCalendarVersion>
 };
 var output = new ForwardPassOutput(names.Length, links.Length);
 var buffers = new ScheduleCalculationBuffers(names.Length);
-var noImpulse = new ImpulseData(None, None, None, null, new(new bool[0]), new(new bool[0]), new(new bool[0]), new(new bool[0]), null, new(new bool[0]));
+var empty = TypedIndexArray<bool>.Empty;
+var noImpulse = new ImpulseData(None, None, None, null, empty, empty, empty, empty, null, empty);
 
 Engine.forwardPassSDARetainedLogic(true, schedule, buffers, output, Impulse.None, noImpulse);
 Console.WriteLine($"Data date {Show(schedule.dataDate)}");
@@ -67,7 +69,7 @@ Console.WriteLine($"  Project finish {Show(output.projectFinish)}, after ALAP {S
 
 // The data date moves later; a forward impulse tells which activities drive their successors.
 schedule.dataDate = At(2, 12);
-var impulse = new ImpulseData(None, None, None, new Dictionary<int, int> { [1] = 0 }, new(new bool[0]),
+var impulse = new ImpulseData(None, None, None, new Dictionary<int, int> { [1] = 0 }, empty,
     new(new bool[names.Length]), new(new bool[names.Length]), new(new bool[names.Length]), new HashSet<int>(), new(new bool[names.Length]));
 Engine.forwardPassSDARetainedLogic(true, schedule, buffers, output, Impulse.Forward, impulse);
 Console.WriteLine($"Data date {Show(schedule.dataDate)}, forward impulse");
