@@ -10,13 +10,13 @@ namespace Lookup.Vectors
         internal static readonly Vector<int> AscendingIndexVector;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        internal static readonly int[] ScratchBuffer;
+        internal static readonly int[] AscendingIndices;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         internal static readonly Vector<int> NegatedIndexVector;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        internal static readonly int[] ZeroedBuffer;
+        internal static readonly int[] NegatedIndices;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         internal static int Tally;
@@ -25,29 +25,28 @@ namespace Lookup.Vectors
         {
             // Length is Vector<int>.Count, which depends on the machine's SIMD width, so the
             // buffer holds exactly one int per vector lane.
-            Lookup.Vectors.VectorLookup.ScratchBuffer = Microsoft.FSharp.Collections.ArrayModule.ZeroCreate<int>(System.Numerics.Vector<int>.Count);
+            AscendingIndices = ArrayModule.ZeroCreate<int>(Vector<int>.Count);
             int ascendingIndex = 0;
-            // This writes into the shared js table in place.
-            while (ascendingIndex < Primavera.Scheduling.Calendars.js.Length)
+            while (ascendingIndex < AscendingIndices.Length)
             {
-                Primavera.Scheduling.Calendars.js[ascendingIndex] = ascendingIndex;
+                AscendingIndices[ascendingIndex] = ascendingIndex;
                 ascendingIndex = ascendingIndex + 1;
             }
 
-            // The constructor reads the first Vector<int>.Count elements of js and throws if js is
-            // shorter. With 8 lanes the vector is 0..7.
-            Lookup.Vectors.VectorLookup.AscendingIndexVector = new Vector<int>(Primavera.Scheduling.Calendars.js);
+            // The constructor reads the first Vector<int>.Count elements of AscendingIndices and
+            // throws if it is shorter. With 8 lanes the vector is 0..7.
+            AscendingIndexVector = new Vector<int>(AscendingIndices);
 
-            Lookup.Vectors.VectorLookup.ZeroedBuffer = Microsoft.FSharp.Collections.ArrayModule.ZeroCreate<int>(System.Numerics.Vector<int>.Count);
+            NegatedIndices = ArrayModule.ZeroCreate<int>(Vector<int>.Count);
             int negatedIndex = 0;
-            while (negatedIndex < Primavera.Scheduling.Calendars.jt.Length)
+            while (negatedIndex < NegatedIndices.Length)
             {
                 // Lane 0 stays 0, so with 8 lanes the vector is 0, -1, ..., -7.
-                Primavera.Scheduling.Calendars.jt[negatedIndex] = -negatedIndex;
+                NegatedIndices[negatedIndex] = -negatedIndex;
                 negatedIndex = negatedIndex + 1;
             }
 
-            Lookup.Vectors.VectorLookup.NegatedIndexVector = new Vector<int>(Primavera.Scheduling.Calendars.jt);
+            NegatedIndexVector = new Vector<int>(NegatedIndices);
         }
     }
 }

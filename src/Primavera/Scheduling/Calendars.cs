@@ -4,10 +4,6 @@ namespace Primavera.Scheduling;
 
 public static class Calendars
 {
-    // One int per vector lane, filled by VectorLookup's startup: js with 0..n-1, jt with 0,-1..-(n-1).
-    internal static int[] js => Lookup.Vectors.VectorLookup.ScratchBuffer;
-    internal static int[] jt => Lookup.Vectors.VectorLookup.ZeroedBuffer;
-
     /// <summary>
     /// A weekly working pattern. Working time w of a real time t is the count of working minutes
     /// from the origin (a Monday 00:00) to t.
