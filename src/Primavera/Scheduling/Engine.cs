@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using UtilFs.Collections;
 
 namespace Primavera.Scheduling;
@@ -39,22 +38,22 @@ public static partial class Engine
                         false,
                         false,
                         TypedIndexArray<bool>.Empty,
-                        (Dictionary<int, int>)null,
+                        null,
                         TypedIndexArray<bool>.Empty,
                         TypedIndexArray<bool>.Empty,
                         TypedIndexArray<bool>.Empty,
-                        (TypedIndexArray<bool>.Empty, (HashSet<int>)null, TypedIndexArray<bool>.Empty)
+                        (TypedIndexArray<bool>.Empty, null, TypedIndexArray<bool>.Empty)
                     ),
                 Impulse.Backward =>
                     (
                         true,
                         false,
                         impulseData.drivenByPrec,
-                        (Dictionary<int, int>)null,
+                        null,
                         TypedIndexArray<bool>.Empty,
                         TypedIndexArray<bool>.Empty,
                         impulseData.logicalStartDriven,
-                        (TypedIndexArray<bool>.Empty, (HashSet<int>)null, impulseData.drivenByPrec)
+                        (TypedIndexArray<bool>.Empty, null, impulseData.drivenByPrec)
                     ),
                 Impulse.Forward =>
                     (
@@ -80,22 +79,18 @@ public static partial class Engine
         // before activeActivityOffset are skipped.
         for (int offset = schedule.activeActivityOffset, last = schedule.topoSortedActivityIds.Length - 1; offset <= last; ++offset)
         {
-            ActivityInputs ActivityInputs;
-            {   // Get activity
-                int id_doNotPerturb = schedule.topoSortedActivityIds[offset];
-                ActivityInputs = schedule.activities.rawArrayUnsafe[id_doNotPerturb];
-            }
+            var activity = schedule.activities.rawArrayUnsafe[schedule.topoSortedActivityIds[offset]];
 
             // Don't process if activity doesn't exist
-            if ((ActivityInputs.exists_activityConstraint & (1 << 31)) == 0) continue;
+            if ((activity.exists_activityConstraint & (1 << 31)) == 0) continue;
 
-            var (predsLogicalEarlyStart, predsMaxLag) = computeLogicalDatesSDARetainedLogic<T>(impulse, updatedMask, logicalStartDriven, schedule, ActivityInputs, output);
+            var (predsLogicalEarlyStart, predsMaxLag) = computeLogicalDatesSDARetainedLogic<T>(impulse, updatedMask, logicalStartDriven, schedule, activity, output);
 
-            var activityType = (ActivityType)(ActivityInputs.predsOffset_activityType & 0b111);
-            var cons = (ActivityConstraintType)(ActivityInputs.exists_activityConstraint & 0b111);
-            var calendar = schedule.calendars.rawArrayUnsafe[ActivityInputs.calendarId];
-            var remflags = ActivityInputs.remainingDuration;
-            bool drivenByPred = alwaysHasImpulse && drivenByPrec.rawArrayUnsafe[ActivityInputs.id];
+            var activityType = (ActivityType)(activity.predsOffset_activityType & 0b111);
+            var constraintType = (ActivityConstraintType)(activity.exists_activityConstraint & 0b111);
+            var calendar = schedule.calendars.rawArrayUnsafe[activity.calendarId];
+            var remainingDuration = activity.remainingDuration;
+            bool drivenByPred = alwaysHasImpulse && drivenByPrec.rawArrayUnsafe[activity.id];
 
             int earlyStartBeforeConstraints, earlyFinishBeforeConstraints;
             if (activityType == ActivityType.Milestone)
@@ -104,27 +99,26 @@ public static partial class Engine
                 // data date, but never before predsMaxLag. Without an actual finish, it is shifted
                 // to the next calendar start or finish at or after both dates.
                 var milestoneDate =
-                    ActivityInputs.actualFinish < Int32.MaxValue
-                        ? Math.Max(predsMaxLag, Math.Min(dataDate, ActivityInputs.actualFinish))
+                    activity.actualFinish < Int32.MaxValue
+                        ? Math.Max(predsMaxLag, Math.Min(dataDate, activity.actualFinish))
                         : calendar.ShiftToNextStartOrFinish(Math.Max(predsMaxLag, dataDate));
                 (earlyStartBeforeConstraints, earlyFinishBeforeConstraints) = (milestoneDate, milestoneDate);
             }
             else
             {
                 (earlyStartBeforeConstraints, earlyFinishBeforeConstraints) = computeOtherActivityEarlyDates(
-                    dataDate, trueRemFinishesForActivitiesAffectedByP6Bug, ActivityInputs, predsLogicalEarlyStart, predsMaxLag, calendar, remflags, drivenByPred, null
+                    dataDate, trueRemFinishesForActivitiesAffectedByP6Bug, activity, predsLogicalEarlyStart, predsMaxLag, calendar, remainingDuration, drivenByPred, null
                 );
             }
 
             int earlyStart, earlyFinish;
             {
-                if ((ActivityInputs.hasSuspension_hasExternalEarlyStart_isConstrained & 0b100) != 0)
+                if ((activity.hasSuspension_hasExternalEarlyStart_isConstrained & 0b100) != 0)
                 {
-                    // This flag is true only for the two mandatory constraint types.
-                    var isSoftConstraint = cons == ActivityConstraintType.MandatoryStart || cons == ActivityConstraintType.MandatoryFinish;
+                    var isMandatoryConstraint = constraintType == ActivityConstraintType.MandatoryStart || constraintType == ActivityConstraintType.MandatoryFinish;
                   
                     // If activity is ongoing:
-                    if (ActivityInputs.actualStart < Int32.MaxValue && !isSoftConstraint)
+                    if (activity.actualStart < Int32.MaxValue && !isMandatoryConstraint)
                     {
                         (earlyStart, earlyFinish) = (earlyStartBeforeConstraints, earlyFinishBeforeConstraints);
                     }
@@ -132,43 +126,38 @@ public static partial class Engine
                     {
                         // if activity isn't ongoing or its constraint is mandatory,
                         // apply the constraint to _remaining duration_
-                        int earlyStart_, earlyFinish_;
-                        if (cons == ActivityConstraintType.MandatoryStart)
+                        if (constraintType == ActivityConstraintType.MandatoryStart)
                         {
                             // Bit 31 is the exists flag and the low three bits hold the constraint
                             // type. Masking off bit 31 and shifting right by 3 leaves the
                             // constraint date.
-                            var constraintDate = (ActivityInputs.exists_activityConstraint & Int32.MaxValue) >> 3;
+                            var constraintDate = (activity.exists_activityConstraint & Int32.MaxValue) >> 3;
                             var workingStart = calendar.ToWorkingTime(Math.Max(constraintDate, dataDate));
                             // When driven by a predecessor, the start maps to the real-time finish
                             // of the previous working period rather than the start of the next
                             // one.
-                            earlyStart_ = drivenByPred ? calendar.ToRealTimeFinish(workingStart) : calendar.ToRealTimeStart(workingStart);
+                            earlyStart = drivenByPred ? calendar.ToRealTimeFinish(workingStart) : calendar.ToRealTimeStart(workingStart);
                             // The finish is never allowed before the start, for example when the
                             // remaining duration is zero.
-                            earlyFinish_ = Math.Max(earlyStart_, calendar.ToRealTimeFinish(workingStart + remflags));
+                            earlyFinish = Math.Max(earlyStart, calendar.ToRealTimeFinish(workingStart + remainingDuration));
                         }
-                        else if (cons == ActivityConstraintType.MandatoryFinish)
+                        else if (constraintType == ActivityConstraintType.MandatoryFinish)
                         {
-                            (earlyStart_, earlyFinish_) = getEngineeredConstraintStartFinish(dataDate, ActivityInputs, activityType, calendar, remflags, drivenByPred, null);
+                            (earlyStart, earlyFinish) = getEngineeredConstraintStartFinish(dataDate, activity, activityType, calendar, remainingDuration, drivenByPred, null);
                         }
                         else
                         {
-                            (earlyStart_, earlyFinish_) = general(dataDate, ActivityInputs, activityType, cons, calendar, remflags, drivenByPred, earlyStartBeforeConstraints, earlyFinishBeforeConstraints, null);
+                            (earlyStart, earlyFinish) = general(dataDate, activity, activityType, constraintType, calendar, remainingDuration, drivenByPred, earlyStartBeforeConstraints, earlyFinishBeforeConstraints, null);
                         }
-                        (earlyStart, earlyFinish) = (earlyStart_, earlyFinish_);
-                        if (isSoftConstraint) {
+                        if (isMandatoryConstraint) {
                             // Mandatory constraints clear the logical early start to the
                             // int.MaxValue sentinel.
-                            actLogicalEarlyStarts.rawArrayUnsafe[ActivityInputs.id] = Int32.MaxValue;
+                            actLogicalEarlyStarts.rawArrayUnsafe[activity.id] = Int32.MaxValue;
                             // A finished activity under a mandatory constraint takes its actual
                             // dates, each clamped to no later than the data date.
-                            if (ActivityInputs.actualFinish < Int32.MaxValue) {
-                                var actstart = ActivityInputs.actualStart;
-                                var earlyStart__ = (dataDate < actstart ? dataDate : actstart);
-                                var actfinish = ActivityInputs.actualFinish;
-                                var earlyFinish__ = (dataDate < actfinish ? dataDate : actfinish);
-                                (earlyStart, earlyFinish) = (earlyStart__, earlyFinish__);
+                            if (activity.actualFinish < Int32.MaxValue) {
+                                earlyStart = dataDate < activity.actualStart ? dataDate : activity.actualStart;
+                                earlyFinish = dataDate < activity.actualFinish ? dataDate : activity.actualFinish;
                             }
                         }
                     }
@@ -186,14 +175,14 @@ public static partial class Engine
                 // An unfinished activity can be rescheduled when it has not started, or when its
                 // relatedToUnDone count is zero.
                 bool canReschedule =
-                    ActivityInputs.actualFinish >= Int32.MaxValue
-                    && (ActivityInputs.actualStart >= Int32.MaxValue || relatedToUnDone[ActivityInputs.id] == 0);
+                    activity.actualFinish >= Int32.MaxValue
+                    && (activity.actualStart >= Int32.MaxValue || relatedToUnDone[activity.id] == 0);
 
                 // Activities under mandatory constraints ignore predecessor logic. Their distances
                 // stay at int.MaxValue.
                 bool followsLogic =
-                    (ActivityInputs.hasSuspension_hasExternalEarlyStart_isConstrained & 0b100) == 0
-                    || !(cons == ActivityConstraintType.MandatoryStart || cons == ActivityConstraintType.MandatoryFinish);
+                    (activity.hasSuspension_hasExternalEarlyStart_isConstrained & 0b100) == 0
+                    || !(constraintType == ActivityConstraintType.MandatoryStart || constraintType == ActivityConstraintType.MandatoryFinish);
 
                 bool atDataDate = earlyStart == dataDate && canReschedule;
 
@@ -201,7 +190,7 @@ public static partial class Engine
                 int untilStartDriven = int.MaxValue;
                 int untilFinishDriven = int.MaxValue;
 
-                var predecessors = Helpers.getActivityPredecessorRelationships<T>(schedule, ActivityInputs);
+                var predecessors = Helpers.getActivityPredecessorRelationships<T>(schedule, activity);
 
                 if (followsLogic)
                 {
@@ -209,7 +198,7 @@ public static partial class Engine
                     // trueRemFinishesForActivitiesAffectedByP6Bug when one exists, otherwise
                     // against the computed early finish.
                     var finishReference =
-                        trueRemFinishesForActivitiesAffectedByP6Bug.TryGetValue(ActivityInputs.id, out var trueRemFinish)
+                        trueRemFinishesForActivitiesAffectedByP6Bug.TryGetValue(activity.id, out var trueRemFinish)
                             ? trueRemFinish
                             : earlyFinish;
 
@@ -284,14 +273,14 @@ public static partial class Engine
                 // later than the stored remaining finish. These are compared against the values
                 // written on the previous pass, before this iteration overwrites them.
                 bool changed =
-                    !(untilStartDriven != 0 && untilFinishDriven != 0 && earlyStart <= overallActRemEarlyStarts.rawArrayUnsafe[ActivityInputs.id])
-                    || earlyFinish > overallActRemEarlyFinishes.rawArrayUnsafe[ActivityInputs.id];
+                    !(untilStartDriven != 0 && untilFinishDriven != 0 && earlyStart <= overallActRemEarlyStarts.rawArrayUnsafe[activity.id])
+                    || earlyFinish > overallActRemEarlyFinishes.rawArrayUnsafe[activity.id];
 
                 int newStart = earlyStart, newFinish = earlyFinish;
                 // A driven or data-date-bound unfinished activity has its finish snapped to the
                 // real-time start of its working position. A milestone's start follows, so both
                 // dates stay equal.
-                if (ActivityInputs.actualFinish >= Int32.MaxValue && (untilStartDriven == 0 || untilFinishDriven == 0 || atDataDate))
+                if (activity.actualFinish >= Int32.MaxValue && (untilStartDriven == 0 || untilFinishDriven == 0 || atDataDate))
                 {
                     newFinish = calendar.ToRealTimeStart(calendar.ToWorkingTimeUnsafe(earlyFinish));
                     if (activityType == ActivityType.Milestone) newStart = newFinish;
@@ -342,10 +331,10 @@ public static partial class Engine
                 bool drives = untilDriven == 0 || atDataDate;
                 bool logicalStartIsDriven = untilLogicalStart == 0;
 
-                datesChanged.rawArrayUnsafe[ActivityInputs.id] = changed;
-                visited1.rawArrayUnsafe[ActivityInputs.id] = drives;
-                visited0.rawArrayUnsafe[ActivityInputs.id] = untilDriven == 0;
-                logicalStartDriven.rawArrayUnsafe[ActivityInputs.id] = logicalStartIsDriven;
+                datesChanged.rawArrayUnsafe[activity.id] = changed;
+                visited1.rawArrayUnsafe[activity.id] = drives;
+                visited0.rawArrayUnsafe[activity.id] = untilDriven == 0;
+                logicalStartDriven.rawArrayUnsafe[activity.id] = logicalStartIsDriven;
 
                 // Zero distances are mapped to int.MaxValue because those links already drive. The
                 // minimum therefore tracks only the nearest future point at which driving status
@@ -356,7 +345,7 @@ public static partial class Engine
                         untilDriven == 0 ? int.MaxValue : untilDriven,
                         untilLogicalStart == 0 ? int.MaxValue : untilLogicalStart));
 
-                if (logicalStartIsDriven && ActivityInputs.actualStart < Int32.MaxValue)
+                if (logicalStartIsDriven && activity.actualStart < Int32.MaxValue)
                 {
                     // A zero distance is left out, so the minimum can never be forced to 0 here.
                     var untilNonworking = calendar.GetRealTimeDistanceToNextNonworkingPeriod(predsLogicalEarlyStart);
@@ -366,7 +355,7 @@ public static partial class Engine
 
                 // Finished activities never contribute jump distances. Start milestones have no
                 // finish jump, and plain milestones have no start jump.
-                if (drives && ActivityInputs.actualFinish >= Int32.MaxValue)
+                if (drives && activity.actualFinish >= Int32.MaxValue)
                 {
                     if (activityType != ActivityType.Milestone)
                         minUntilNextStartJump = Math.Min(minUntilNextStartJump, calendar.GetRealTimeDistanceToNextNonworkingPeriod(newStart));
@@ -383,13 +372,13 @@ public static partial class Engine
             }
 
             // Update backward passable entities
-            overallActRemEarlyStarts.rawArrayUnsafe[ActivityInputs.id] = remEarlyStart;
-            overallActRemEarlyFinishes.rawArrayUnsafe[ActivityInputs.id] = remEarlyFinish;
+            overallActRemEarlyStarts.rawArrayUnsafe[activity.id] = remEarlyStart;
+            overallActRemEarlyFinishes.rawArrayUnsafe[activity.id] = remEarlyFinish;
 
-            overallActStatuses.rawArrayUnsafe[ActivityInputs.id] =
-                ActivityInputs.actualFinish < Int32.MaxValue
+            overallActStatuses.rawArrayUnsafe[activity.id] =
+                activity.actualFinish < Int32.MaxValue
                     ? ActivityStatus.Finished
-                    : (ActivityInputs.actualStart < Int32.MaxValue ? ActivityStatus.InProgress : ActivityStatus.NotStarted);
+                    : (activity.actualStart < Int32.MaxValue ? ActivityStatus.InProgress : ActivityStatus.NotStarted);
 
             // The project finish starts at 0, so an empty activity range yields 0.
             projectFinish = Math.Max(projectFinish, remEarlyFinish);
